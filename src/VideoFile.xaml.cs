@@ -98,9 +98,9 @@ namespace OblaNo
             if (ScreenShots.Count > 0)
             {
                 ActiveScreenShot++;
-                // Resets once the index reaches Count - 1, so the last still is never shown; with
-                // a single still it always returns index 0.
-                if (ActiveScreenShot >= ScreenShots.Count - 1) ActiveScreenShot = 0;
+                // Resets once the index passes the last still; with a single still it always
+                // returns index 0.
+                if (ActiveScreenShot >= ScreenShots.Count) ActiveScreenShot = 0;
                 if (ActiveScreenShot < ScreenShots.Count)
                     return ScreenShots[ActiveScreenShot];
             }
