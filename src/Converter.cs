@@ -73,6 +73,7 @@ namespace OblaNo
                 if (AvailableDiskSpace(spaceCheckPath) < FileSize(videoFile.FullPath) * 2.5)
                 {
                     PrintMessage("Not enough disk space in " + DestinationFolder + " (" + mSize + "M needed)", true);
+                    videoFile.Size = 0; // back to "Ready", not shown as completed
                     return;
                 }
 
@@ -138,6 +139,8 @@ namespace OblaNo
                     string nfullPath = pathDest + justName + MP4EXT;
                     MovieInfo info = new MovieInfo();
                     getMediaInfo(info, videoFile.FullPath);
+
+                    DeleteFile(nfullPath);//remove existing file first;
 
                     // These two codec values force a re-encode into MP4; any other FLV video
                     // stream is copied unchanged.

@@ -45,6 +45,7 @@ namespace OblaNo
         public System.Diagnostics.Process ConvertProcess = null;
         private int dots = 0;
         private int TimerCallCount = 0;
+        private DispatcherTimer timer;
 
         #endregion
 
@@ -69,7 +70,7 @@ namespace OblaNo
             lblSize.Content = string.Format(new FileSizeFormatProvider(), "File size: {0:fs}", size);
 
             //Setup timer for both bisy indicator when working and progress status
-            var timer = new System.Windows.Threading.DispatcherTimer();
+            timer = new System.Windows.Threading.DispatcherTimer();
             timer.Tick += new EventHandler(dispatcherTimer_Tick);
             timer.Interval = new TimeSpan(0, 0, 0, 0, 500);
             timer.Start();
@@ -173,8 +174,13 @@ namespace OblaNo
             TimerCallCount++;
             if (Size > 0)
             {
-                // A process that has exited counts as completed whatever its exit code was.
-                if ((ConvertProcess != null && ConvertProcess.HasExited) || ProcentCompleted() == 100)
+                // A process that has exited with an error code, or was stopped, counts as failed.
+                if (ConvertProcess != null && ConvertProcess.HasExited && ConvertProcess.ExitCode != 0)
+                {
+                    lblStatus.Content = "Failed";
+                    lblStatus2.Visibility = System.Windows.Visibility.Hidden;
+                }
+                else if ((ConvertProcess != null && ConvertProcess.HasExited) || ProcentCompleted() == 100)
                 {
                     lblStatus.Content = "Completed";
                     progressBar1.Value = 100;
@@ -237,13 +243,14 @@ namespace OblaNo
         }
 
         /// <summary>
-        /// Kills a running encoder and deletes its stills; all errors are swallowed so removal can
-        /// go on.
+        /// Stops the row's timer, kills a running encoder and deletes its stills; all errors are
+        /// swallowed so removal can go on.
         /// </summary>
         public void FreeResourses()
         {
             #region
 
+            timer.Stop();
             try
             {
                 if (ConvertProcess != null && ConvertProcess.HasExited == false)
