@@ -252,7 +252,7 @@ namespace OblaNo
                 Console.Write(e.ToString());
             }
 
-            return (long)0;
+            return 0;
         }
 
         private bool FileExist(string fullPath)
@@ -277,7 +277,7 @@ namespace OblaNo
                 Console.Write(e.ToString());
             }
 
-            return (long)0;
+            return 0;
         }
 
         #endregion
