@@ -128,14 +128,14 @@ namespace OblaNo
 
             try
             {
-                BitmapImage bspi = new BitmapImage();
-                bspi.BeginInit();
-                bspi.UriSource = new Uri(photoPath);
+                BitmapImage bitmap = new BitmapImage();
+                bitmap.BeginInit();
+                bitmap.UriSource = new Uri(photoPath);
                 // OnLoad reads the whole image into memory, so the JPEG is not held open and can
                 // still be deleted.
-                bspi.CacheOption = BitmapCacheOption.OnLoad;
-                bspi.EndInit();
-                imgScreenShot.Source = bspi;
+                bitmap.CacheOption = BitmapCacheOption.OnLoad;
+                bitmap.EndInit();
+                imgScreenShot.Source = bitmap;
             }
             catch { }
         }
